@@ -14,10 +14,10 @@ namespace PerforceIntegrate
     {
         private static string branch;
         /// <summary>
-        /// NONE is the sentinel for "not given"; ParseArgs rejects it after the loop, so it is also
-        /// refused when passed explicitly.
+        /// Unknown is the sentinel for "not given"; ParseArgs rejects it after the loop, so it is
+        /// also refused when passed explicitly.
         /// </summary>
-        private static ResolveAction resolveAction = ResolveAction.NONE;
+        private static ResolveAction resolveAction = ResolveAction.Unknown;
 
         private static string p4Port;
         private static string p4Workspace;
@@ -29,7 +29,7 @@ namespace PerforceIntegrate
         {
             ParseArgs(args);
 
-            IAssetManager assetManager = AssetManagerFactory.GetInstance(AssetManagerType.Perforce64, null, p4Port, p4Workspace, p4User, p4Password, p4DepotRoot);
+            IAssetManager assetManager = AssetManagerFactory.GetInstance(AssetManagerType.Perforce, null, p4Port, p4Workspace, p4User, p4Password, p4DepotRoot);
             assetManager.Connect();
 
             PerforceIntegrate pi = new PerforceIntegrate(assetManager);
@@ -69,7 +69,7 @@ namespace PerforceIntegrate
                             break;
 
                         case "-resolve":
-                            // Parsing ignores case, so "accept_theirs" and "ACCEPT_THEIRS" are
+                            // Parsing ignores case, so "accepttheirs" and "AcceptTheirs" are
                             // both accepted.
                             if (!Enum.TryParse<ResolveAction>(args[arg + 1], true, out resolveAction))
                             {
@@ -110,7 +110,7 @@ namespace PerforceIntegrate
             if (String.IsNullOrEmpty(branch))
                 throw new ArgumentException("Branch required");
 
-            if (resolveAction == ResolveAction.NONE)
+            if (resolveAction == ResolveAction.Unknown)
                 throw new ArgumentException("Resolve action required");
         }
 
@@ -223,17 +223,17 @@ namespace PerforceIntegrate
             // before a command is sent.
             switch (resolveAction)
             {
-                case ResolveAction.ACCEPT_MERGE:
+                case ResolveAction.AcceptMerged:
                     // Perforce's -af accepts the merged file even when it still contains conflict
                     // markers.
                     resolveLetter = "f";
                     break;
 
-                case ResolveAction.ACCEPT_THEIRS:
+                case ResolveAction.AcceptTheirs:
                     resolveLetter = "t";
                     break;
 
-                case ResolveAction.ACCEPT_YOURS:
+                case ResolveAction.AcceptYours:
                     resolveLetter = "y";
                     break;
 

@@ -20,7 +20,7 @@ namespace Solvitra.AssetManager.Main
 
         public static IAssetManager GetInstance(AssetManagerType type, string host, string port, string workspace, string username, string password, string depotRoot, ILogger logger = null, string description = "")
         {
-            if (type != AssetManagerType.P4)
+            if (type != AssetManagerType.Perforce)
             {
                 throw new NotSupportedException("Asset manager type not supported: " + type);
             }

@@ -1,0 +1,7 @@
+namespace Solvitra.AssetManager.Interfaces
+{
+    public interface IRequestHandler
+    {
+        void ActionRequest(IRequest request);
+    }
+}
