@@ -82,7 +82,7 @@ namespace PerforceIntegrate.Tests
         }
 
         [Fact]
-        public void AcceptYoursKeepsTargetAndAcceptMergedMergesEdits()
+        public void AcceptYoursKeepsTargetAndAcceptMergedMergesEditsButNotConflicts()
         {
             string number;
             Depot(RelEdit);
@@ -92,6 +92,11 @@ namespace PerforceIntegrate.Tests
             Depot(RelEdit);
             Assert.True(Integrator().Integrate("main-rel", ResolveAction.AcceptMerged, out number));
             Assert.Equal("ONE\ntwo\nTHREE\n", Head(RelA));
+
+            // A conflicting edit is left unresolved, so nothing with conflict markers is submitted.
+            Depot(", \"one\\ntwo\\nthree-rel\\n\"");
+            Assert.False(Integrator().Integrate("main-rel", ResolveAction.AcceptMerged, out number));
+            Assert.Equal("one\ntwo\nthree-rel\n", Head(RelA));
         }
 
         [Fact]

@@ -224,9 +224,9 @@ namespace PerforceIntegrate
             switch (resolveAction)
             {
                 case ResolveAction.AcceptMerged:
-                    // Perforce's -af accepts the merged file even when it still contains conflict
-                    // markers.
-                    resolveLetter = "f";
+                    // Perforce's -am accepts the merged file only where it has no conflicts; a
+                    // conflicting file stays unresolved, so the submit fails.
+                    resolveLetter = "m";
                     break;
 
                 case ResolveAction.AcceptTheirs:

@@ -66,8 +66,8 @@ namespace Solvitra.AssetManager.Main
             string assemblyPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fileName);
 
             // Hooked before loading so dependencies the implementation needs while being
-            // constructed are found. It is unhooked only after construction succeeds, so a failing
-            // constructor leaves the handler attached.
+            // constructed are found. It is unhooked once construction ends, whether it succeeds or
+            // throws.
             AppDomain.CurrentDomain.AssemblyResolve += AppDomain_AssemblyResolve;
             Console.WriteLine("Loading file: " + assemblyPath);
             var assembly = System.Reflection.Assembly.LoadFile(assemblyPath);
@@ -84,21 +84,24 @@ namespace Solvitra.AssetManager.Main
                 // callers see the real connection error.
                 throw ex.InnerException;
             }
-            AppDomain.CurrentDomain.AssemblyResolve -= AppDomain_AssemblyResolve;
+            finally
+            {
+                AppDomain.CurrentDomain.AssemblyResolve -= AppDomain_AssemblyResolve;
+            }
             
             return instanceOfP4;
         }
 
         private static Assembly AppDomain_AssemblyResolve(object sender, ResolveEventArgs args)
         {
-            // Dependencies are looked up in a folder named x64 or x86 under the current directory,
-            // not the application base directory used for the main assembly.
+            // Dependencies are looked up in a folder named x64 or x86 under the application base
+            // directory, where the main assembly is loaded from.
             string c = "x" + platformCode;
             // Keeps only the simple name from the full display name, so version and key are
             // ignored when matching the file.
             string assemblyName = args.Name.Split(',')[0] + ".dll";
 
-            string assemblyPath = Path.Combine(Environment.CurrentDirectory, c, assemblyName);
+            string assemblyPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, c, assemblyName);
 
             Console.WriteLine("Loading file: " + assemblyPath);
             if (File.Exists(assemblyPath))
