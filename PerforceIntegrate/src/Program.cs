@@ -188,9 +188,7 @@ namespace PerforceIntegrate
         private IChangeList CreateChangeList(string branch)
         {
             // A null return here makes Integrate report failure without running any commands.
-            IChangeList changeList = assetManager.CreateChangeList(ChangeListDescription + branch);
-
-            return changeList;
+            return assetManager.CreateChangeList(ChangeListDescription + branch);
         }
 
         private bool Integrate(IChangeList changeList, string branch)

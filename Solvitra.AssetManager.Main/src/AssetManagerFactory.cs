@@ -96,12 +96,12 @@ namespace Solvitra.AssetManager.Main
         {
             // Dependencies are looked up in a folder named x64 or x86 under the application base
             // directory, where the main assembly is loaded from.
-            string c = "x" + platformCode;
+            string platformFolder = "x" + platformCode;
             // Keeps only the simple name from the full display name, so version and key are
             // ignored when matching the file.
             string assemblyName = args.Name.Split(',')[0] + ".dll";
 
-            string assemblyPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, c, assemblyName);
+            string assemblyPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, platformFolder, assemblyName);
 
             Console.WriteLine("Loading file: " + assemblyPath);
             if (File.Exists(assemblyPath))
